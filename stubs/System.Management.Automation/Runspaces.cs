@@ -20,7 +20,6 @@ namespace System.Management.Automation.Runspaces
 {
     public enum AuthenticationMechanism
     {
-        Default,
         Basic
     }
 
