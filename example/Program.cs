@@ -27,7 +27,7 @@ public static class Program
                 return 0;
             case "lasterror":
                 Common.SetLastError(args[1]);
-                Console.WriteLine(Registry.GetValue(Common.RegistryEditPath, Common.RegistryLastErrorKey, null));
+                Console.WriteLine(Registry.GetValue(Common.RegistryEditPath, Common.RegistryLastErrorValueName, null));
                 return 0;
             case "check-user":
                 using (var audit = new CSpAudit())

@@ -170,7 +170,7 @@ namespace SPAuditCS
         {
             get
             {
-                return "strPassword";
+                return "strDBName";
             }
         }
 
@@ -253,7 +253,7 @@ namespace SPAuditCS
         {
             try {
 
-                Microsoft.Win32.Registry.SetValue(RegistryEditPath, RegistryLastErrorKey, errorMessage);
+                Microsoft.Win32.Registry.SetValue(RegistryEditPath, RegistryLastErrorValueName, errorMessage);
             }
             catch { }
         }

@@ -32,7 +32,7 @@ public class CommonTests
     public void SetLastError_WritesTheMessageToTheRegistry()
     {
         Common.SetLastError("audit failed");
-        Assert.Equal("audit failed", Registry.GetValue(Common.RegistryEditPath, Common.RegistryLastErrorKey, null));
+        Assert.Equal("audit failed", Registry.GetValue(Common.RegistryEditPath, Common.RegistryLastErrorValueName, null));
     }
 
     [Fact]
