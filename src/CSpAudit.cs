@@ -25,9 +25,8 @@ namespace SPAuditCS
             {
                 System.Net.ServicePointManager.SecurityProtocol |= System.Net.SecurityProtocolType.Tls12;
                 string ExchangeURL = "https://ps.outlook.com/PowerShell-LiveID?PSVersion=2.0";
-                string tenantdomain = domainname;
                 Task<Microsoft.IdentityModel.Clients.ActiveDirectory.AuthenticationResult> result =
-                    new Microsoft.IdentityModel.Clients.ActiveDirectory.AuthenticationContext("https://login.windows.net/" + tenantdomain).
+                    new Microsoft.IdentityModel.Clients.ActiveDirectory.AuthenticationContext("https://login.windows.net/" + domainname).
                     AcquireTokenAsync("https://outlook.office365.com",
                     new Microsoft.IdentityModel.Clients.ActiveDirectory.ClientCredential(clientid, securekey));
                 if (result == null)
@@ -45,8 +44,8 @@ namespace SPAuditCS
                     {
                         System.Management.Automation.PSCredential cred = new System.Management.Automation.PSCredential(clientid + "@" + domainname, secString);
                         string encodedExchangeOnlineURL = ExchangeURL + "&BasicAuthToOAuthConversion=true";
-                        Uri u1 = new Uri(encodedExchangeOnlineURL);
-                        System.Management.Automation.Runspaces.WSManConnectionInfo wsManConnectionInfo = new System.Management.Automation.Runspaces.WSManConnectionInfo(u1, "http://schemas.microsoft.com/powershell/Microsoft.Exchange", cred);
+                        Uri exchangeUri = new Uri(encodedExchangeOnlineURL);
+                        System.Management.Automation.Runspaces.WSManConnectionInfo wsManConnectionInfo = new System.Management.Automation.Runspaces.WSManConnectionInfo(exchangeUri, "http://schemas.microsoft.com/powershell/Microsoft.Exchange", cred);
                         wsManConnectionInfo.AuthenticationMechanism = System.Management.Automation.Runspaces.AuthenticationMechanism.Basic;
                         wsManConnectionInfo.SkipCACheck = false;
                         wsManConnectionInfo.SkipCNCheck = false;
@@ -180,8 +179,8 @@ namespace SPAuditCS
                     string ExchangeURL = "https://ps.outlook.com/PowerShell-LiveID?PSVersion=2.0";
                     System.Management.Automation.PSCredential cred = new System.Management.Automation.PSCredential(userName, secString);
 
-                    Uri u1 = new Uri(ExchangeURL);
-                    System.Management.Automation.Runspaces.WSManConnectionInfo wsManConnectionInfo = new System.Management.Automation.Runspaces.WSManConnectionInfo(u1, "http://schemas.microsoft.com/powershell/Microsoft.Exchange", cred);
+                    Uri exchangeUri = new Uri(ExchangeURL);
+                    System.Management.Automation.Runspaces.WSManConnectionInfo wsManConnectionInfo = new System.Management.Automation.Runspaces.WSManConnectionInfo(exchangeUri, "http://schemas.microsoft.com/powershell/Microsoft.Exchange", cred);
                     wsManConnectionInfo.AuthenticationMechanism = System.Management.Automation.Runspaces.AuthenticationMechanism.Basic;
                     wsManConnectionInfo.SkipCACheck = false;
                     wsManConnectionInfo.SkipCNCheck = false;
