@@ -13,7 +13,7 @@ namespace SPAuditCS
         public static string RegistryEditPath
         { 
             get {
-                if ((Environment.Is64BitOperatingSystem))
+                if (Environment.Is64BitOperatingSystem)
                 {
                     return @"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\SysazoAuditor Suite\SysazoAuditor Suite\SpOnlineDomainsList";
                 }
@@ -28,7 +28,7 @@ namespace SPAuditCS
         {
             get
             {
-                if ((Environment.Is64BitOperatingSystem))
+                if (Environment.Is64BitOperatingSystem)
                 {
                     return @"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\SysazoAuditor Suite\SysazoAuditor Suite";
                 }
